@@ -4,7 +4,8 @@ using UnityEngine;
 
 namespace APEX_Prisoners
 {
-    [HarmonyPatch(typeof(FPS_RecoilSystem), nameof(FPS_RecoilSystem.ApplyRecoil))]
+    // From another version: kept but not registered with Harmony, since Patch_FPS_RecoilSystem in
+    // recoil_set.cs holds its place.
     internal static class Patch_FPS_RecoilSystemRecoil
     {
         [HarmonyWrapSafe]
@@ -97,7 +98,7 @@ namespace APEX_Prisoners
         }
     }
 
-    [HarmonyPatch(typeof(FPS_RecoilSystem), nameof(FPS_RecoilSystem.ApplyRecoil))]
+    // From another version, like the prefix above: kept but not registered.
     internal static class Patch_FPS_RecoilSystemRecoilPost
     {
         [HarmonyWrapSafe]

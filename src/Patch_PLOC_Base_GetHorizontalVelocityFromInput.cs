@@ -1,4 +1,3 @@
-using APEX_Prisoners.KeyBindings.CF_SlideOverride;
 using HarmonyLib;
 using Player;
 using SNetwork;
@@ -6,7 +5,8 @@ using UnityEngine;
 
 namespace APEX_Prisoners {
 
-  [HarmonyPatch(typeof(PLOC_Base), nameof(PLOC_Base.GetHorizontalVelocityFromInput))]
+  // From another version: kept but not registered with Harmony, since
+  // Patch_PLOC_Base.GetHorizontalVelocityFromInput in PPLog_Jump.cs holds its place.
   internal static class Patch_PLOC_Base_GetHorizontalVelocityFromInput {
 
     [HarmonyWrapSafe]

@@ -1,4 +1,3 @@
-using APEX_Prisoners;
 using GameData;
 using Gear;
 using Player;

@@ -1,4 +1,3 @@
-using APEX_Prisoners;
 using Player;
 using Xunit;
 using State = Player.PlayerLocomotion.PLOC_State;

@@ -9,7 +9,7 @@ namespace APEX_Prisoners
         [HarmonyPatch(nameof(PLOC_Stand.Update))]
         [HarmonyPrefix]
         [HarmonyWrapSafe]
-        public static void Update_prefix(PLOC_Run __instance)
+        public static void Update_prefix(PLOC_Stand __instance)
         {
             if (RunReload_Manager.is_allowed &&
                 __instance.m_owner.FPItemHolder.WieldedItem != null)
@@ -26,7 +26,7 @@ namespace APEX_Prisoners
         [HarmonyPatch(nameof(PLOC_Stand.Update))]
         [HarmonyPostfix]
         [HarmonyWrapSafe]
-        public static void Update_postfix(PLOC_Run __instance)
+        public static void Update_postfix(PLOC_Stand __instance)
         {
             if (RunReload_Manager.is_allowed &&
                 __instance.m_owner.FPItemHolder.WieldedItem != null)
@@ -53,7 +53,7 @@ namespace APEX_Prisoners
         [HarmonyPatch(nameof(PLOC_Stand.Exit))]
         [HarmonyPostfix]
         [HarmonyWrapSafe]
-        public static void Exit(PLOC_Run __instance)
+        public static void Exit(PLOC_Stand __instance)
         {
             if (Slide_Manager.is_allowed)
             {

@@ -61,7 +61,7 @@ public static class Slide_Manager
             float st = Clock.Time - start_slow_time;
             // This is 0.97 at 0 s and reaches the 0.9 floor after about 1.2 s, since (0.36 ×
             // 1.21)^3.2 is about 0.07.
-            target_svec_mul = (float)-System.Math.Pow(st * 0.36f, 3.2000000476837158f) + 0.97f;
+            target_svec_mul = (float)-System.Math.Pow(st * 0.36f, 3.2f) + 0.97f;
             if (target_svec_mul < 0.9f)
                 target_svec_mul = 0.9f;
         }
@@ -98,22 +98,22 @@ public static class Slide_Manager
             float upScale = tem_pos2.magnitude / client.PlayerCharacterController.m_lastActualFixedMove.magnitude * 100;
 
             UnityEngine.Vector3 ground_vec = newhit.normal;
-            // The slope angle in degrees, where 57.29578 is 180/π.
-            float tem_vec = UnityEngine.Mathf.Acos(UnityEngine.Vector3.Dot(ground_vec, UnityEngine.Vector3.up)) * 57.29578f;
+            // The slope angle in degrees.
+            float slope_angle = UnityEngine.Mathf.Acos(UnityEngine.Vector3.Dot(ground_vec, UnityEngine.Vector3.up)) * UnityEngine.Mathf.Rad2Deg;
             // When the player is clearly moving vertically but the single hit reads flat, the
             // slope is resampled from a three-point triangle.
-            if (upScale > 17 && tem_vec == 0f)
+            if (upScale > 17 && slope_angle == 0f)
             {
                 ground_vec = GetTriangleNormal(client);
-                tem_vec = UnityEngine.Mathf.Acos(UnityEngine.Vector3.Dot(ground_vec, UnityEngine.Vector3.up)) * 57.29578f;
+                slope_angle = UnityEngine.Mathf.Acos(UnityEngine.Vector3.Dot(ground_vec, UnityEngine.Vector3.up)) * UnityEngine.Mathf.Rad2Deg;
             }
             // Uses whichever is larger of slope/60 and upScale/1.7/60, clamped to 0.05–0.8. For
             // example, 30° gives 0.5.
-            float tem_multi = tem_vec / 60;
+            float tem_multi = slope_angle / 60;
             float tem_multi2 = upScale / 1.7f / 60;
             float last_multi = System.Math.Max(tem_multi, tem_multi2);
             last_multi = System.Math.Clamp(last_multi, 0.05f, 0.8f);
-            if (tem_vec > 10 | upScale > 17)
+            if (slope_angle > 10 || upScale > 17)
             {
                 // The horizontal part of the normal points downhill. Its length is the sine of the
                 // slope, so it is normalized and then scaled.
@@ -415,16 +415,14 @@ internal static class Patch_PLOC_Base
                     Slide_Manager.start_slow_time = Clock.Time;
                     __instance.m_owner.Locomotion.HorizontalVelocity += temp_svec;
                 }
-                float target_mrho;
-                
                 float speed_multi = Slide_Manager.getSpeedMulti(__instance.m_owner);
-                target_mrho = (__instance.m_owner.Locomotion.HorizontalVelocity * speed_multi).magnitude;
+                float target_mrho = (__instance.m_owner.Locomotion.HorizontalVelocity * speed_multi).magnitude;
                 float min_m = __instance.m_owner.PlayerData.crouchMoveSpeed;
                 
                 // Based on the actual last move, so a slide blocked by a wall ends even while the
                 // velocity stays high.
-                UnityEngine.Vector3 wadaVector = ((Player.PlayerCharacterController)__instance.m_owner.PlayerCharacterController).m_lastActualFixedMove * 30;
-                float tempCheckM = wadaVector.magnitude;
+                UnityEngine.Vector3 actualMoveVector = __instance.m_owner.PlayerCharacterController.m_lastActualFixedMove * 30;
+                float tempCheckM = actualMoveVector.magnitude;
                 // The slide continues only while both the intended and the actual speed exceed
                 // crouch speed. Otherwise it ends and the original input handling runs.
                 if (target_mrho > min_m && tempCheckM > min_m)
@@ -436,11 +434,11 @@ internal static class Patch_PLOC_Base
                     float clamp_all = UnityEngine.Mathf.Clamp(target_mrho, __instance.m_owner.PlayerData.crouchMoveSpeed, target_mrho * slowMulti);
 
                     PLOC_Base.m_horVelInputCurrent = __instance.m_owner.Locomotion.HorizontalVelocity.normalized * clamp_all;
-                    wadaVector[1] = 0;
-                    UnityEngine.Vector3 nowadag = wadaVector.normalized;
+                    actualMoveVector[1] = 0;
+                    UnityEngine.Vector3 actualMoveDir = actualMoveVector.normalized;
                     // Steers 10% toward the actual move direction. Renormalizing then changes only
                     // the direction, not the speed.
-                    PLOC_Base.m_horVelInputCurrent += nowadag * clamp_all * 0.1f;
+                    PLOC_Base.m_horVelInputCurrent += actualMoveDir * clamp_all * 0.1f;
                     PLOC_Base.m_horVelInputCurrent = PLOC_Base.m_horVelInputCurrent.normalized * clamp_all;
                     __result = PLOC_Base.m_horVelInputCurrent;
                     // Skipping the original stops player input from replacing the slide velocity.

@@ -80,7 +80,7 @@ namespace APEX_Prisoners
                         recoilData.verticalScale.Min = recoilData.verticalScale.Min * factor_vs2;
                         recoilData.verticalScale.Max = recoilData.verticalScale.Max * factor_vs2;
                         // This overrides the 0.7 set above and is kept at 0.2 or more.
-                        factor_spread = factor_vs2 * 1;
+                        factor_spread = factor_vs2;
                         if (factor_spread < 0.2f)
                         {
                             factor_spread = 0.2f;

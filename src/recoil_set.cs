@@ -123,20 +123,15 @@ internal static class Patch_FPS_RecoilSystem
             if (Recoil_Manager.is_aiming)
             {
                 //Roll the dice to determine which direction the gun recoils to and how hard it recoils
-                UnityEngine.Vector2 tem_new = new UnityEngine.Vector2(recoilData.verticalScale.GetRandom(), recoilData.horizontalScale.GetRandom());
+                UnityEngine.Vector2 target_vec = new UnityEngine.Vector2(recoilData.verticalScale.GetRandom(), recoilData.horizontalScale.GetRandom());
                 // The roll gives the direction and power gives the length. For example, (3, 4)
                 // with power 2 becomes (1.2, 1.6).
                 float rec_multi = recoilData.power.GetRandom();
-                //generate target vector, apply the strength of the recoil to its length
-                UnityEngine.Vector2 target_vec = tem_new;
-                //normalize first
+                //normalize first, then apply the strength of the recoil to its length
                 target_vec.Normalize();
                 target_vec = target_vec * rec_multi;
 
                 Logs.debugChat($"V:{target_vec.x}, H:{target_vec.y} ");
-
-                float vertical_multi = 1f;
-                float H_multi = 1f;
 
                 //Calculate how much the player is looking up/down by now.
                 float k_pitch = 1f;
@@ -168,7 +163,7 @@ internal static class Patch_FPS_RecoilSystem
                     if (Recoil_Manager.total_yaw > 0.26f)
                     {
                         // For example, total_yaw 0.3 and |x| 1.0 give k_V = 0.7.
-                        k_V = 1 - Recoil_Manager.total_yaw / (System.Math.Abs(target_vec.x) * 1);
+                        k_V = 1 - Recoil_Manager.total_yaw / System.Math.Abs(target_vec.x);
                         if (k_V <= 0.2f)
                             k_V = 0.2f;
                         Logs.debugChat($"YAW:[{Recoil_Manager.last_yaw}]{Recoil_Manager.total_yaw} => V:{target_vec.x}, multi:{k_V}");
